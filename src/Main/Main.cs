@@ -10,10 +10,7 @@ using System;
 using System.Collections.Generic;
 using FishNet;
 using FishNet.Managing;
-using FishNet.Managing.Client;
-using FishNet.Managing.Timing;
 using FishNet.Object;
-using FishNet.Transporting;
 using HarmonyLib;
 using HeathenEngineering.SteamworksIntegration;
 using HeathenEngineering.SteamworksIntegration.UI;
@@ -119,7 +116,7 @@ public class MainMenuUIPatch
                 {
                     text.transform.parent.gameObject.SetActive(false);
 
-                    FixedForVanilla.FixedForVanilla.Log($"DisplayHostSettings: Disabled {text1}");
+                    FixedForVanilla.FixedForVanilla.Log($"DisplayHostSettings: Disabled {text1()}");
                 }
         }
 
