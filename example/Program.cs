@@ -40,8 +40,11 @@ Host.Player.Update();
 Host.Motor.Update();
 foreach (var hud in new[] { Host.Hud, Host.Motor.explorationText.transform.parent })
     for (var i = 1; i < hud.childCount; i++)
-        Console.WriteLine($"HUD: \"{hud.GetChild(i).gameObject.GetComponentInChildren<TMP_Text>(true).text}\" " +
-            $"shown {hud.GetChild(i).gameObject.activeInHierarchy}");
+    {
+        var clone = hud.GetChild(i).gameObject;
+        Console.WriteLine($"HUD {clone.name}: \"{clone.GetComponentInChildren<TMP_Text>(true).text}\" " +
+            $"at x {clone.transform.localPosition.x}, shown {clone.activeInHierarchy}");
+    }
 
 public static class Host
 {
