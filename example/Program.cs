@@ -4,6 +4,7 @@
  * left. Settings come from BepInEx/config/evtatro.fixedforvanilla.cfg under the folder it runs in.
  */
 using System;
+using System.Linq;
 using FishNet;
 using FishNet.Managing;
 using HeathenEngineering.SteamworksIntegration;
@@ -26,25 +27,18 @@ Host.Friends.HandleStateChange(new PersonaStateChange(new UserData(7656119800000
 Console.WriteLine($"Friends list: {string.Join(", ", Host.Friends.users)}");
 
 Host.MenuText.Update();
-var menu = Host.MenuText.transform.parent;
-for (var i = 1; i < menu.childCount; i++)
-{
-    var clone = menu.GetChild(i).gameObject;
+foreach (var clone in Host.ClonesOf(Host.MenuText.transform))
     Console.WriteLine($"Main menu: \"{clone.GetComponentInChildren<TextMeshProUGUI>(true).text}\" " +
         $"at y {clone.transform.localPosition.y}, shown {clone.activeInHierarchy}, " +
         $"hover \"{clone.GetComponent<ButtonSizeTween>().customText}\"");
-}
 
 SceneManager.LoadScene("Map");
 Host.Player.Update();
 Host.Motor.Update();
-foreach (var hud in new[] { Host.Hud, Host.Motor.explorationText.transform.parent })
-    for (var i = 1; i < hud.childCount; i++)
-    {
-        var clone = hud.GetChild(i).gameObject;
-        Console.WriteLine($"HUD {clone.name}: \"{clone.GetComponentInChildren<TMP_Text>(true).text}\" " +
-            $"at x {clone.transform.localPosition.x}, shown {clone.activeInHierarchy}");
-    }
+foreach (var clone in Host.ClonesOf(Host.Player.controller.pauseManager.minimalFpsText.transform)
+             .Concat(Host.ClonesOf(Host.Motor.explorationText.transform)))
+    Console.WriteLine($"HUD {clone.name}: \"{clone.GetComponentInChildren<TMP_Text>(true).text}\" " +
+        $"at x {clone.transform.localPosition.x}, shown {clone.activeInHierarchy}");
 
 public static class Host
 {
@@ -54,7 +48,6 @@ public static class Host
     public static FirstToWinsText MenuText;
     public static PlayerHealth Player;
     public static SceneMotor Motor;
-    public static Transform Hud;
 
     public static void Start()
     {
@@ -90,10 +83,14 @@ public static class Host
         Player.IsOwner = true;
         Player.controller = Player.gameObject.AddComponent<PlayerController>();
         Player.controller.pauseManager = Player.gameObject.AddComponent<PauseManager>();
-        Hud = Child("MinimalHUD", null, new Vector3()).transform;
-        Player.controller.pauseManager.minimalFpsText = Child("FpsText", Hud, new Vector3(800, 500, 0))
+        var hud = Child("MinimalHUD", null, new Vector3()).transform;
+        Player.controller.pauseManager.minimalFpsText = Child("FpsText", hud, new Vector3(800, 500, 0))
             .AddComponent<TextMeshProUGUI>();
     }
+
+    // The plugin puts its clones under the original's parent, after the original, in the order made.
+    public static GameObject[] ClonesOf(Transform original) => Enumerable.Range(1, original.parent.childCount - 1)
+        .Select(i => original.parent.GetChild(i).gameObject).ToArray();
 
     private static GameObject Child(string name, Transform parent, Vector3 position)
     {

@@ -230,21 +230,20 @@ public class JobTests
         SteamMatchmaking.SetLobbyData(new CSteamID(SteamLobby.Instance.CurrentLobbyID), "ownDlc0", ownDlc0);
     }
 
-    // Runs one main-menu frame and returns the clones, which sit after the original in slot order.
+    // Runs one main-menu frame and returns the clones in slot order.
     private static GameObject[] MenuFrame(bool server = false)
     {
         InstanceFinder.NetworkManager.IsServer = server;
         Host.MenuText.Update();
-        var menu = Host.MenuText.transform.parent;
-        return Enumerable.Range(1, menu.childCount - 1).Select(i => menu.GetChild(i).gameObject).ToArray();
+        return Host.ClonesOf(Host.MenuText.transform);
     }
 
     private static string Label(GameObject clone) => clone.GetComponentInChildren<TextMeshProUGUI>(true).text;
 
-    private static TextMeshProUGUI MinimalText() => Host.Hud.GetChild(1).gameObject.GetComponent<TextMeshProUGUI>();
+    private static TextMeshProUGUI MinimalText() =>
+        Host.ClonesOf(Host.Player.controller.pauseManager.minimalFpsText.transform)[0].GetComponent<TextMeshProUGUI>();
 
-    private static TMP_Text StandardText() =>
-        Host.Motor.explorationText.transform.parent.GetChild(1).gameObject.GetComponent<TMP_Text>();
+    private static TMP_Text StandardText() => Host.ClonesOf(Host.Motor.explorationText.transform)[0].GetComponent<TMP_Text>();
 
     // What the step wrote to the console: the plugin's log lines and the sounds played.
     private static string[] Output(Action step)
