@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Unity engine: game objects with components, a transform tree and active state,
- * cloning, and the console in place of the engine's log and speakers. No rendering, physics or
- * frame loop: the host's part calls the game's methods itself.
+ * cloning and destroying, and the console in place of the engine's log and speakers. No rendering,
+ * physics or frame loop: the host's part calls the game's methods itself.
  */
 using System;
 using System.Collections.Generic;
@@ -29,12 +29,27 @@ public class Object
     public static void Destroy(Object obj)
     {
         if (obj is Component component) component.gameObject.components.Remove(component);
+        // A destroyed game object leaves the tree, and its components and children go with it.
+        if (obj is GameObject gameObject) (gameObject.destroyed, gameObject.transform.parent) = (true, null);
     }
+
+    internal virtual bool IsDestroyed => false;
+
+    // As in Unity, a destroyed object compares equal to null.
+    public static bool operator ==(Object a, Object b) =>
+        a is null || a.IsDestroyed ? b is null || b.IsDestroyed : ReferenceEquals(a, b);
+
+    public static bool operator !=(Object a, Object b) => !(a == b);
+
+    public override bool Equals(object other) => base.Equals(other);
+
+    public override int GetHashCode() => base.GetHashCode();
 }
 
 public class GameObject : Object
 {
     internal readonly List<Component> components = new();
+    internal bool destroyed;
 
     public GameObject(string name = "GameObject")
     {
@@ -48,6 +63,8 @@ public class GameObject : Object
     public bool activeInHierarchy => activeSelf && (transform.parent?.gameObject.activeInHierarchy ?? true);
 
     public void SetActive(bool value) => activeSelf = value;
+
+    internal override bool IsDestroyed => destroyed || (transform.parent?.gameObject.IsDestroyed ?? false);
 
     public T AddComponent<T>() where T : Component, new()
     {
@@ -80,6 +97,9 @@ public class Component : Object
 {
     public GameObject gameObject { get; internal set; }
     public Transform transform => gameObject.transform;
+
+    internal override bool IsDestroyed =>
+        gameObject.IsDestroyed || (this is not Transform && !gameObject.components.Contains(this));
 
     internal Component Copy() => (Component)MemberwiseClone();
 }

@@ -10,6 +10,7 @@ using System.Linq;
 using FishNet;
 using HarmonyLib;
 using HeathenEngineering.SteamworksIntegration;
+using Main;
 using Steamworks;
 using TMPro;
 using UnityEngine;
@@ -120,6 +121,8 @@ public class JobTests
     public void FirstToWinsTextUpdate_ShowsHostSettingsAboveOriginal()
     {
         SetHostSettings(true, false, true, "True");
+        // Going back to the main menu destroys the clones of the last visit; the next frame makes new ones.
+        foreach (var old in MenuFrame()) UnityEngine.Object.Destroy(old);
         var clones = MenuFrame();
         Assert.Equal(new[] { "Team Damage On", "Outlines Off", "Random Weapons On" }, clones.Select(Label));
         Assert.Equal(new[]
@@ -164,6 +167,13 @@ public class JobTests
     [Fact]
     public void PlayerHealthUpdate_ShowsPlayersAliveInMinimalistHud()
     {
+        // Before the FPS text is cloned, an owner without a pause manager is skipped.
+        Host.Player.Update();
+        UnityEngine.Object.Destroy(MinimalText().gameObject);
+        Traverse.Create(typeof(InGameUIPatch)).Field("minimalPlayersText").SetValue(null);
+        var bare = new GameObject().AddComponent<PlayerHealth>();
+        bare.IsOwner = true;
+        bare.Update();
         Host.Player.Update();
         var text = MinimalText();
         Assert.Equal("FFV_MinimalPlayersText", text.gameObject.name);
@@ -175,6 +185,14 @@ public class JobTests
     [Fact]
     public void SceneMotorUpdate_ShowsPlayersAliveInStandardHud()
     {
+        // Before the exploration text is cloned, a scene without one is skipped.
+        Host.Motor.Update();
+        UnityEngine.Object.Destroy(StandardText().gameObject);
+        Traverse.Create(typeof(InGameUIPatch)).Field("playersText").SetValue(null);
+        var explorationText = Host.Motor.explorationText;
+        Host.Motor.explorationText = null;
+        Host.Motor.Update();
+        Host.Motor.explorationText = explorationText;
         Host.Motor.Update();
         Assert.Equal("FFV_PlayersText", StandardText().gameObject.name);
         Assert.True(StandardText().gameObject.activeSelf);

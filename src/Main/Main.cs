@@ -101,7 +101,10 @@ public class MainMenuUIPatch
     {
         // onEndRoundScreen is private, so it is read by reflection on every frame.
         var onEndRoundScreen = (bool)AccessTools.Field(typeof(FirstToWinsText), "onEndRoundScreen").GetValue(__instance);
-        // True only before the first rebuild; it is computed before the early return below.
+        // Clones that a scene change destroyed compare equal to null; dropping them lets the menu
+        // rebuild its own.
+        clonedDisplayUIs.RemoveAll(ui => ui.Item1 == null);
+        // True before the first rebuild and after a scene change; it is computed before the early return below.
         var clonedBO3UIBeingUpdated = clonedDisplayUIs.Count == 0;
 
         if (SceneMotor.Instance == null || GameManager.Instance == null || SpawnerManager.Instance == null ||
@@ -250,6 +253,8 @@ public static class InGameUIPatch
             minimalPlayersText.horizontalAlignment = HorizontalAlignmentOptions.Right;
         }
         
+        // Nothing to show until there has been an FPS text to clone.
+        if (minimalPlayersText == null) return;
         // Rewritten each frame from GameManager's alivePlayers count.
         minimalPlayersText.text = $"{GameManager.Instance.alivePlayers.Count} alive";
     }
@@ -281,6 +286,8 @@ public static class InGameUIPatch
             playersText = playersObject.GetComponentInChildren<TMP_Text>(true);
         }
 
+        // Nothing to show until there has been an exploration text to clone.
+        if (playersText == null) return;
         // Shown only when the minimalist UI is off and the active scene is not named MainMenu.
         playersObject.SetActive(!Settings.Instance.minimalistUi && SceneManager.GetActiveScene().name != "MainMenu");
         
