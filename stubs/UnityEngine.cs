@@ -58,7 +58,6 @@ public class GameObject : Object
     }
 
     public Transform transform { get; }
-    public GameObject gameObject => this;
     public bool activeSelf { get; private set; } = true;
     public bool activeInHierarchy => activeSelf && (transform.parent?.gameObject.activeInHierarchy ?? true);
 

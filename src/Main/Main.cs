@@ -105,7 +105,7 @@ public class MainMenuUIPatch
         // rebuild its own.
         clonedDisplayUIs.RemoveAll(ui => ui.Item1 == null);
         // True before the first rebuild and after a scene change; it is computed before the early return below.
-        var clonedBO3UIBeingUpdated = clonedDisplayUIs.Count == 0;
+        var rebuildClones = clonedDisplayUIs.Count == 0;
 
         if (SceneMotor.Instance == null || GameManager.Instance == null || SpawnerManager.Instance == null ||
             onEndRoundScreen || !FixedForVanilla.FixedForVanilla.DisplayHostSettings.Value) return;
@@ -114,19 +114,19 @@ public class MainMenuUIPatch
         // hidden through their parent object.
         if (InstanceFinder.NetworkManager.IsServer)
         {
-            foreach (var (text, text1, buttonSizeTween, func, _) in clonedDisplayUIs)
+            foreach (var (text, label, _, _, _) in clonedDisplayUIs)
                 if (text.IsActive())
                 {
                     text.transform.parent.gameObject.SetActive(false);
 
-                    FixedForVanilla.FixedForVanilla.Log($"DisplayHostSettings: Disabled {text1()}");
+                    FixedForVanilla.FixedForVanilla.Log($"DisplayHostSettings: Disabled {label()}");
                 }
         }
 
         else
         {
             // Builds the three clones on the first client frame that has no entries.
-            if (clonedBO3UIBeingUpdated)
+            if (rebuildClones)
             {
                 DisplayUIs(__instance);
                 
@@ -135,14 +135,13 @@ public class MainMenuUIPatch
                 
             // Labels, hover text and visibility are re-evaluated every frame so they follow the
             // host's settings and lobby data.
-            foreach (var (text, text1, buttonSizeTween, func, func1) in clonedDisplayUIs)
+            foreach (var (text, label, tween, hoverText, hide) in clonedDisplayUIs)
             {
-                text.text = text1();
-                AccessTools.Field(typeof(ButtonSizeTween), "customText").SetValue(buttonSizeTween, func());
+                text.text = label();
+                AccessTools.Field(typeof(ButtonSizeTween), "customText").SetValue(tween, hoverText());
                 
-                var hide = func1();
                 // Toggles the text's parent; a hide result of true makes it inactive.
-                text.transform.parent.gameObject.SetActive(!hide);
+                text.transform.parent.gameObject.SetActive(!hide());
             }
         }
     }
@@ -228,7 +227,7 @@ public static class InGameUIPatch
     {
         // The null-conditional chain yields null instead of throwing when the controller or pause
         // manager is missing.
-        var itextMeshProUGUI = __instance.controller?.pauseManager?.minimalFpsText;
+        var fpsText = __instance.controller?.pauseManager?.minimalFpsText;
 
         // Only the locally owned PlayerHealth updates the count, and test maps are skipped. When
         // logging is on, this logs on every frame it returns.
@@ -238,16 +237,16 @@ public static class InGameUIPatch
             return;
         }
         
-        if (minimalPlayersText == null && itextMeshProUGUI != null)
+        if (minimalPlayersText == null && fpsText != null)
         {
             FixedForVanilla.FixedForVanilla.Log("DisplayMinimalist: Cloning text");
             
-            var clone = UnityEngine.Object.Instantiate(itextMeshProUGUI.gameObject, itextMeshProUGUI.transform.parent);
+            var clone = UnityEngine.Object.Instantiate(fpsText.gameObject, fpsText.transform.parent);
             clone.name = "FFV_MinimalPlayersText";
             // Mirrors x across the parent's origin, so an FPS text at x = 800 puts the clone at x
             // = -800; right alignment then anchors it on the opposite side.
-            clone.transform.localPosition = new Vector3(-itextMeshProUGUI.transform.localPosition.x,
-                itextMeshProUGUI.transform.localPosition.y, itextMeshProUGUI.transform.localPosition.z);
+            clone.transform.localPosition = new Vector3(-fpsText.transform.localPosition.x,
+                fpsText.transform.localPosition.y, fpsText.transform.localPosition.z);
 
             minimalPlayersText = clone.GetComponent<TextMeshProUGUI>();
             minimalPlayersText.horizontalAlignment = HorizontalAlignmentOptions.Right;
@@ -266,19 +265,17 @@ public static class InGameUIPatch
     private static void DisplayStandard(SceneMotor __instance, GameObject ___explorationText)
     {
         // Harmony fills ___explorationText with SceneMotor's private explorationText field.
-        var itextMeshProUGUI = ___explorationText;
-
         if (!FixedForVanilla.FixedForVanilla.DisplayPlayersRemaining.Value || __instance.testMap)
         {
             FixedForVanilla.FixedForVanilla.Log($"DisplayStandard: Returning, (Value {FixedForVanilla.FixedForVanilla.DisplayPlayersRemaining.Value}) (Settings {Settings.Instance.minimalistUi}) (SceneMotor {__instance.testMap})");
             return;
         }
         
-        if (playersText == null && itextMeshProUGUI != null)
+        if (playersText == null && ___explorationText != null)
         {
             FixedForVanilla.FixedForVanilla.Log("DisplayStandard: Cloning text");
             
-            playersObject = UnityEngine.Object.Instantiate(itextMeshProUGUI.gameObject, itextMeshProUGUI.transform.parent);
+            playersObject = UnityEngine.Object.Instantiate(___explorationText, ___explorationText.transform.parent);
             playersObject.name = "FFV_PlayersText";
 
             // includeInactive is true so the text is found even when the cloned object starts
