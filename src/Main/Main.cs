@@ -57,7 +57,7 @@ public class ProximityMinePatch
         // until bipTimer drops under 0.1 again; with the default 0.2 the timer becomes 0.3.
         if (bipTimer >= 0.1f) return;
         
-        Traverse.Create(__instance).Field("bipTimer").SetValue(FixedForVanilla.FixedForVanilla.ProximityMineDelay.Value + 0.1f);
+        tr.Field("bipTimer").SetValue(FixedForVanilla.FixedForVanilla.ProximityMineDelay.Value + 0.1f);
 
         // Plays through the shared SoundManager effects source, and PlayOneShot lets beeps from
         // several mines overlap.
@@ -152,17 +152,17 @@ public class MainMenuUIPatch
         CloneUI(originalDisplayUI, 1,
             () => $"Team Damage {(GameManager.Instance.FriendlyFireEnabled ? "On" : "Off")}",
             () =>
-                $"{(GameManager.Instance.FriendlyFireEnabled ? "Killing your own team is possible but not reccomended" : "Most types of damage or interaction with your team are disabled")}");
+                GameManager.Instance.FriendlyFireEnabled ? "Killing your own team is possible but not reccomended" : "Most types of damage or interaction with your team are disabled");
 
         CloneUI(originalDisplayUI, 2,
             () =>
                 $"Outlines {(GameManager.Instance.EnemyOutlinesEnabled ? "On" : "Off")}",
             () =>
-                $"{(GameManager.Instance.EnemyOutlinesEnabled ? "Players on the opposing team will have a visble outline" : "Only teammates will have an outline")}");
+                GameManager.Instance.EnemyOutlinesEnabled ? "Players on the opposing team will have a visble outline" : "Only teammates will have an outline");
 
         CloneUI(originalDisplayUI, 3, () => $"Random Weapons {(SpawnerManager.Instance.randomiseWeapons ? "On" : "Off")}",
             () =>
-                $"{(SpawnerManager.Instance.randomiseWeapons ? "Each map will have randomized spawners based on the host's preferences" : "Every map will have a single value for the spawners")}",
+                SpawnerManager.Instance.randomiseWeapons ? "Each map will have randomized spawners based on the host's preferences" : "Every map will have a single value for the spawners",
             () =>
             {
                 // GetLobbyData returns an empty string when the key is missing, so the clone stays
