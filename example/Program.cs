@@ -1,6 +1,6 @@
 /*
  * The host's part, on the stand-in in stubs/: loads the plugin as BepInEx does, sets up what a match
- * would have, then calls each patched game method as the game loop would and prints what each job
+ * would have, then calls each patched game method as the game loop would and prints what each patch
  * left. Settings come from BepInEx/config/evtatro.fixedforvanilla.cfg under the folder it runs in.
  */
 using System;

@@ -1,8 +1,8 @@
 /*
- * One test a job from ../shared/jobs.md, through the plugin as the host's part in example/ loads it,
- * then the branches each job rests on. Harmony's patches and the plugin's clones last the process,
- * so the plugin loads once, and one class keeps the tests that share that state from running in
- * parallel; each test starts from the same match, set in the constructor.
+ * One test a feature of the README, through the plugin as the host's part in example/ loads it,
+ * then the branches each feature rests on. Harmony's patches and the plugin's clones last the
+ * process, so the plugin loads once, and one class keeps the tests that share that state from
+ * running in parallel; each test starts from the same match, set in the constructor.
  */
 using System;
 using System.IO;
@@ -20,12 +20,12 @@ using Plugin = FixedForVanilla.FixedForVanilla;
 
 namespace Tests;
 
-public class JobTests
+public class PatchTests
 {
     // The settings as Awake bound them, before any test changed one.
     private static readonly (bool, bool, float, float, bool, bool, bool) Loaded;
 
-    static JobTests()
+    static PatchTests()
     {
         // The host reads the config from the folder it runs in, here the tests' output folder.
         Directory.SetCurrentDirectory(AppContext.BaseDirectory);
@@ -39,7 +39,7 @@ public class JobTests
     }
 
     // Logging off, every option on (grabbing left off), a client owning its player on an ordinary map.
-    public JobTests()
+    public PatchTests()
     {
         Plugin.Logging.Value = false;
         Plugin.BodyGrabbing.Value = false;
